@@ -460,7 +460,7 @@ namespace Com.Lego.Flipper.Windows
                             .AllowAnyHeader());
                 });
 
-                services.AddMvc();
+                services.AddMvc(o => o.EnableEndpointRouting = false);
 
                 // Each interface below gets one shared instance for the host's lifetime. The
                 // Add... extension methods at the end receive the flags computed in the

@@ -1,9 +1,12 @@
 /*
  * Maps a slash-separated path to a manifest resource name in the assembly that contains this
  * class, replacing every slash with a dot.
+ * List turns that mapping around for the resources below a folder.
  */
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 
 namespace Com.Lego.Flipper.Windows.Util
@@ -23,6 +26,19 @@ namespace Com.Lego.Flipper.Windows.Util
             // Returns null rather than throwing when no resource has that name, so callers must
             // handle a missing resource themselves.
             return Assembly.GetExecutingAssembly().GetManifestResourceStream(assemblyPath);
+        }
+
+        /// <summary>
+        /// Names of the resources below folder, relative to it. Resource names keep no folder
+        /// boundaries, so "assets/prepacked" lists en-us/readme.txt as "en-us.readme.txt".
+        /// </summary>
+        public IEnumerable<string> List(string folder)
+        {
+            string prefix = "Com.Lego.Flipper.Windows." + folder.Trim('/').Replace("/", ".") + ".";
+            return Assembly.GetExecutingAssembly().GetManifestResourceNames()
+                           .Where(n => n.StartsWith(prefix))
+                           .Select(n => n.Substring(prefix.Length))
+                           .ToList();
         }
 
     }
