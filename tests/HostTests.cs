@@ -8,6 +8,7 @@ using System.Net;
 using System.Reflection;
 using System.Threading.Tasks;
 using Com.Lego.Flipper.Windows.Content;
+using Com.Lego.Flipper.Windows.Projects;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -122,7 +123,7 @@ namespace Com.Lego.Flipper.Windows.Tests
         }
 
         [Fact]
-        public async Task FilesFromTheCommandLineReachTheWebClient()
+        public async Task FilesFromTheCommandLineAndDroppedReachTheWebClient()
         {
             var dir = Directory.CreateDirectory(Path.Combine(_app.Home, "cmdline")).FullName;
             var first = Path.Combine(dir, "a.prj");
@@ -143,6 +144,10 @@ namespace Com.Lego.Flipper.Windows.Tests
                 Assert.Equal(new[] { first, second }, files.Select(f => (string)f["path"]));
                 Assert.Equal(Convert.ToBase64String(new byte[] { 1, 2, 3 }), (string)files[0]["data"]);
                 Assert.Empty((JArray)(await client.CallAsync("getFilesToOpen"))["result"]);
+
+                _app.Get<IFileDropHandler>().HandleFileDrop(new[] { "--flag", second });
+                files = (JArray)(await client.CallAsync("getFilesToOpen"))["result"];
+                Assert.Equal(new[] { second }, files.Select(f => (string)f["path"]));
             }
         }
     }
