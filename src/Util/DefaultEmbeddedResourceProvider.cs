@@ -22,10 +22,15 @@ namespace Com.Lego.Flipper.Windows.Util
             // to
             //   Com.Lego.Flipper.Windows.Config.Flipper.EV3.Flipper.json
             // which is what specified in the build section.
-            string assemblyPath =  "Com.Lego.Flipper.Windows." +  path.Replace("/", ".");
+            string assemblyPath = ResourceName(path);
             // Returns null rather than throwing when no resource has that name, so callers must
             // handle a missing resource themselves.
             return Assembly.GetExecutingAssembly().GetManifestResourceStream(assemblyPath);
+        }
+
+        private static string ResourceName(string path)
+        {
+            return "Com.Lego.Flipper.Windows." + path.Replace("/", ".");
         }
 
         /// <summary>
@@ -34,7 +39,7 @@ namespace Com.Lego.Flipper.Windows.Util
         /// </summary>
         public IEnumerable<string> List(string folder)
         {
-            string prefix = "Com.Lego.Flipper.Windows." + folder.Trim('/').Replace("/", ".") + ".";
+            string prefix = ResourceName(folder.Trim('/') + "/");
             return Assembly.GetExecutingAssembly().GetManifestResourceNames()
                            .Where(n => n.StartsWith(prefix))
                            .Select(n => n.Substring(prefix.Length))
