@@ -526,6 +526,10 @@ namespace Com.Lego.Flipper.Windows
                     kestrelOptions.Value.Listen(System.Net.IPAddress.Loopback, _appCfg.Web.Port);
                 }
 
+                // CORS comes first, so the open policy also applies to what MVC and the feature
+                // middleware answer.
+                app.UseCors("open");
+
                 // Static file handling is added after these, so it only sees requests the MVC and
                 // feature middleware did not handle.
                 app.UseMvc()
@@ -534,8 +538,6 @@ namespace Com.Lego.Flipper.Windows
                    .UseHubService()
                    .UseConfigurationService()
                    .UseUIService();
-
-                app.UseCors("open");
 
                 // Custom type provider which handles both default .Net Core types and types which are missing.
                 var contentTypeProvider = new CustomContentTypeProvider();

@@ -4,6 +4,8 @@
  */
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using Com.Lego.Flipper.Windows.Configuration;
 using Com.Lego.Flipper.Windows.Configuration.Types;
@@ -22,10 +24,11 @@ namespace Com.Lego.Flipper.Windows.Tests
         private class FakeHttpHelper : IHttpHelper
         {
             public string Contents { get; set; }
+            public int StatusCode { get; set; } = 200;
 
             public Task<HttpResponse<string>> DownloadFile(string url, int timeoutSec)
             {
-                return Task.FromResult(new HttpResponse<string> { Success = Contents != null, StatusCode = Contents != null ? 200 : 404, Contents = Contents });
+                return Task.FromResult(new HttpResponse<string> { Success = StatusCode == 200, StatusCode = StatusCode, Contents = Contents });
             }
         }
 
@@ -61,6 +64,31 @@ namespace Com.Lego.Flipper.Windows.Tests
 
             http.Contents = "<html>not json</html>";
             Assert.Equal("download", (string)(await service.GetGeneralConfigurationAsync(true))["config"]["dynamic"]["from"]);
+
+            // A JSON error body is not configuration: the cached copy stays and is used.
+            var cached = await cache.Load("en-us");
+            http.StatusCode = 500;
+            http.Contents = "{\"dynamic\": {\"from\": \"error\"}, \"app-specifics\": {}}";
+            Assert.Equal("download", (string)(await service.GetGeneralConfigurationAsync(true))["config"]["dynamic"]["from"]);
+            Assert.Equal(cached, await cache.Load("en-us"));
+        }
+
+        [Fact]
+        public async Task DownloadFromASilentServerTimesOutWithoutBlockingTheCaller()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                var url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
+                var download = new DefaultHttpHelper().DownloadFile(url, 1);
+                Assert.False(download.IsCompleted);
+                await Assert.ThrowsAsync<System.TimeoutException>(() => download);
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
 
         [Fact]

@@ -56,6 +56,7 @@ namespace Com.Lego.Flipper.Windows.ClientRpc
             private readonly IClientRpcRequestHandler _requestHandler;
             private readonly IJsonRpcPacketFactory _packetFactory;
             private readonly WebSocket _socket;
+            private readonly SemaphoreSlim _sendLock = new SemaphoreSlim(1, 1);
 
             public Connection(ILoggerFactory loggerFactory, IClientRpcRequestHandler requestHandler, IJsonRpcPacketFactory packetFactory, IJsonRpcPacketSerializer rpcSerializer, IJsonRpcPacketInspector packetInspector, WebSocket socket)
             {
@@ -131,12 +132,21 @@ namespace Com.Lego.Flipper.Windows.ClientRpc
 
             private async Task SendAsync(string reqStr)
             {
-                // Messages to a socket that is no longer open are dropped without error.
-                if (_socket.State == WebSocketState.Open)
+                // Handlers run concurrently, so sends take turns: a WebSocket allows one at a time.
+                await _sendLock.WaitAsync();
+                try
                 {
-                    var resultData = new ArraySegment<byte>(UTF8Encoding.UTF8.GetBytes(reqStr));
-                    // The whole text goes out as a single frame with end-of-message set.
-                    await _socket.SendAsync(resultData, WebSocketMessageType.Text, true, CancellationToken.None);
+                    // Messages to a socket that is no longer open are dropped without error.
+                    if (_socket.State == WebSocketState.Open)
+                    {
+                        var resultData = new ArraySegment<byte>(UTF8Encoding.UTF8.GetBytes(reqStr));
+                        // The whole text goes out as a single frame with end-of-message set.
+                        await _socket.SendAsync(resultData, WebSocketMessageType.Text, true, CancellationToken.None);
+                    }
+                }
+                finally
+                {
+                    _sendLock.Release();
                 }
             }
 

@@ -92,9 +92,10 @@ namespace Com.Lego.Flipper.Windows.Configuration
                 if (!res.Success)
                 {
                     _logger.LogWarning($"EP config download failed with {res.StatusCode} from {url}");
+                    // An error body is never taken as configuration, so the next source is tried.
+                    return null;
                 }
-                // The body is returned even when Success is false. GetEndpointConfiguration keeps
-                // it only if it is non-blank JSON that parses.
+                // GetEndpointConfiguration keeps the body only if it is non-blank JSON that parses.
                 return res.Contents;
             }
             catch (Exception ex)
@@ -117,8 +118,10 @@ namespace Com.Lego.Flipper.Windows.Configuration
             // A missing asset yields null, which the caller treats as this source having nothing.
             if (file.Exists)
             {
-                var reader = new StreamReader(file.CreateReadStream());
-                return Task.FromResult(reader.ReadToEnd());
+                using (var reader = new StreamReader(file.CreateReadStream()))
+                {
+                    return Task.FromResult(reader.ReadToEnd());
+                }
             }
             return Task.FromResult<string>(null);
         }

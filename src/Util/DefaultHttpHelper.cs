@@ -1,9 +1,10 @@
 /*
- * Downloads a URL as a string through one shared HttpClient. It enforces a timeout by blocking on
- * the request task, and wraps the status, success flag and body in an HttpResponse.
+ * Downloads a URL as a string through one shared HttpClient. It enforces a timeout by cancelling
+ * the request, and wraps the status, success flag and body in an HttpResponse.
  */
 using System;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Com.Lego.Flipper.Windows.Util
@@ -19,17 +20,21 @@ namespace Com.Lego.Flipper.Windows.Util
 
         public async Task<HttpResponse<string>> DownloadFile(string url, int timeoutSec)
         {
-            var task = _httpClient.GetAsync(url);
-            // WaitAny blocks the calling thread for up to timeoutSec seconds and returns -1 on
-            // timeout; the request itself is not cancelled. A failed request makes task.Result
-            // throw an AggregateException. A non-success status still returns normally, with
-            // Contents null.
-            if (Task.WaitAny(new Task[] { task }, TimeSpan.FromSeconds(timeoutSec)) < 0)
+            // The request is awaited, not waited on, and cancelled after timeoutSec seconds, which
+            // throws a TimeoutException. A failed request throws. A non-success status still
+            // returns normally, with Contents null.
+            HttpResponseMessage response;
+            using (var cts = new CancellationTokenSource(TimeSpan.FromSeconds(timeoutSec)))
             {
-                throw new TimeoutException();
+                try
+                {
+                    response = await _httpClient.GetAsync(url, cts.Token);
+                }
+                catch (OperationCanceledException) when (cts.IsCancellationRequested)
+                {
+                    throw new TimeoutException();
+                }
             }
-
-            var response = task.Result;
             var downloadResponse = new HttpResponse<string>
             {
                 Success = response.IsSuccessStatusCode,

@@ -19,7 +19,10 @@ namespace Com.Lego.Flipper.Windows.Util
 
         static public T GetFromJson<T>(this IEmbeddedResourceProvider self, string path)
         {
-            return JsonConvert.DeserializeObject<T>(new StreamReader(self.Get(path)).ReadToEnd());
+            using (var stream = new StreamReader(self.Get(path)))
+            {
+                return JsonConvert.DeserializeObject<T>(stream.ReadToEnd());
+            }
         }
     }
 }
