@@ -115,7 +115,7 @@ namespace Com.Lego.Flipper.Windows
         /// path is returned even if the folder could not be created, and an existing folder is left
         /// as it is.
         /// </summary>
-        static private string GetUserDataFolder(AppConfiguration appCfg)
+        static internal string GetUserDataFolder(AppConfiguration appCfg)
         {
             // Per-variant folder below the user's application data folder.
             var appDataFolderName = appCfg.UserDataFolder ?? "flipper-windows";

@@ -48,7 +48,7 @@ namespace Com.Lego.Flipper.Windows.Tests
             var variantFileProvider = new DefaultVariantSelectorFileProvider(new DefaultEmbeddedResourceProvider());
             var appCfg = variantFileProvider.LoadAppConfig();
             var verCfg = variantFileProvider.LoadVersions();
-            typeof(Program).GetMethod("GetUserDataFolder", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { appCfg });
+            Program.GetUserDataFolder(appCfg);
             Host = WebHost.CreateDefaultBuilder(new string[0])
                           .UseStartup(typeof(Program).GetNestedType("WebServerStartup", BindingFlags.NonPublic))
                           .ConfigureServices(services =>

@@ -1,8 +1,8 @@
 /*
  * Resolves the folders from the app configuration: content and projects below the user's
- * documents, user data below the application data folder. The content folder is created when it
- * is resolved, because a file provider is built on it before the content copy ends; creation
- * errors are swallowed.
+ * documents, user data where Program.GetUserDataFolder puts it. The content folder is created
+ * when it is resolved, because a file provider is built on it before the content copy ends;
+ * creation errors are swallowed.
  */
 using System;
 using System.IO;
@@ -41,8 +41,7 @@ namespace Com.Lego.Flipper.Windows.Content
         {
             get
             {
-                // Same folder as Program.GetUserDataFolder.
-                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), _appCfg.UserDataFolder ?? "flipper-windows");
+                return Program.GetUserDataFolder(_appCfg);
             }
         }
     }
