@@ -553,12 +553,12 @@ namespace Com.Lego.Flipper.Windows
                 IPathHelper pathHelper = serviceProvider.GetService<IPathHelper>();
                 // Wraps a physical provider rooted at pathHelper.ContentPath and is given the
                 // configuration's DefaultLanguage as its default.
-                var variantSANLangProvider = new FlipperContentWebContentProvider(Options.Create(new FlipperContentWebContentProvider.Options() { DefaultLanguage = _appCfg.DefaultLanguage}), new PhysicalFileProvider(pathHelper.ContentPath));
+                var languageContentProvider = new FlipperContentWebContentProvider(Options.Create(new FlipperContentWebContentProvider.Options() { DefaultLanguage = _appCfg.DefaultLanguage}), new PhysicalFileProvider(pathHelper.ContentPath));
 
                 // Configure static files handling
                 var fileProvider = new CompositeFileProvider(new IFileProvider[]
                 {
-                    variantSANLangProvider,
+                    languageContentProvider,
                     prepackedProvider
                 });
 
