@@ -17,7 +17,7 @@ namespace Com.Lego.Flipper.Windows.Util
             var settings = new JsonSerializerSettings
             {
                 NullValueHandling = NullValueHandling.Ignore,
-                ContractResolver = useCamelCase ? new CamelCasePropertyNamesContractResolver() : (IContractResolver) new DefaultContractResolver()
+                ContractResolver = useCamelCase ? new CamelCasePropertyNamesContractResolver() : new DefaultContractResolver()
             };
 
             return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, settings);
@@ -28,7 +28,7 @@ namespace Com.Lego.Flipper.Windows.Util
             var settings = new JsonSerializerSettings
             {
                 NullValueHandling = NullValueHandling.Ignore,
-                ContractResolver = useCamelCase ? new CamelCasePropertyNamesContractResolver() : (IContractResolver)new DefaultContractResolver()
+                ContractResolver = useCamelCase ? new CamelCasePropertyNamesContractResolver() : new DefaultContractResolver()
             };
 
             return JObject.FromObject(obj, JsonSerializer.Create(settings));
