@@ -19,10 +19,7 @@ namespace Com.Lego.Flipper.Windows.Util
 
         static public T GetFromJson<T>(this IEmbeddedResourceProvider self, string path)
         {
-            using (var stream = new StreamReader(self.Get(path)))
-            {
-                return JsonConvert.DeserializeObject<T>(stream.ReadToEnd());
-            }
+            return JsonConvert.DeserializeObject<T>(self.GetText(path));
         }
     }
 }
